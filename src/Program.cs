@@ -20,10 +20,21 @@ namespace CalmeFen
                 int width = (int)(cls.GetLength(0));
                 int height = (int)(cls.GetLength(1));
 
-                bitmap = new Bitmap((int)width, (int)height);
+                // An indexed format gets a bitmap of its own with a palette whose entry i is grey i,
+                // so the written grey levels need no conversion. Any other format is created as
+                // 32bpp ARGB, and locking it in that format lets GDI+ convert the written buffer
+                // back when it is unlocked.
+                bool indexed = (format & PixelFormat.Indexed) != 0;
+                bitmap = new Bitmap((int)width, (int)height, indexed ? format : PixelFormat.Format32bppArgb);
 
-                // The bitmap is always created as 32bpp ARGB. Locking it in another format lets
-                // GDI+ convert the written buffer back when it is unlocked.
+                if (indexed)
+                {
+                    ColorPalette palette = bitmap.Palette;
+                    for (int i = 0; i < palette.Entries.Length; i++)
+                        palette.Entries[i] = Color.FromArgb(i, i, i);
+                    bitmap.Palette = palette;
+                }
+
                 bitmapData = bitmap.LockBits(new Rectangle(0, 0, (int)width, (int)height), ImageLockMode.WriteOnly, format);
 
                 byte* ptrTarget = (byte*)(void*)bitmapData.Scan0;
