@@ -85,6 +85,13 @@ namespace CalmeFen
             }
             catch (Exception ex)
             {
+                // The caller gets no bitmap, so it is unlocked, if it was locked, and released here, and
+                // the finally has nothing left to unlock.
+                if (bitmap != null && bitmapData != null)
+                    bitmap.UnlockBits(bitmapData);
+                if (bitmap != null)
+                    bitmap.Dispose();
+                bitmap = null;
                 throw ex;
             }
             finally
@@ -116,6 +123,9 @@ namespace CalmeFen
 
                 int filler = bitmapData.Stride - ((int)width * Bpp);
 
+                // An 8-bit bitmap holds indexes into its palette.
+                Color[] palette = bmp.Palette.Entries;
+
                 for (int y = 0; y < height; y++)
                 {
                     for (int x = 0; x < width; x++)
@@ -130,8 +140,8 @@ namespace CalmeFen
                                 cls[x, y] = Color.FromArgb(ptrSource[2], ptrSource[1], ptrSource[0]);
                                 break;
                             case 1:
-                                // The single byte is used as the grey level for R, G and B.
-                                cls[x, y] = Color.FromArgb(ptrSource[0], ptrSource[0], ptrSource[0]);
+                                // The single byte is the index of the colour in the palette.
+                                cls[x, y] = palette[ptrSource[0]];
                                 break;
                             default:
                                 throw new FormatException();
@@ -151,7 +161,7 @@ namespace CalmeFen
             }
             finally
             {
-                if (bmp != null)
+                if (bmp != null && bitmapData != null)
                     bmp.UnlockBits(bitmapData);
             }
         }

@@ -91,6 +91,18 @@ namespace CalmeFen.Tests
         }
 
         [Fact]
+        public void ToColorArray_8bpp_ReadsColourFromPalette()
+        {
+            using (var bmp = Grid().ToBitmap(PixelFormat.Format8bppIndexed))
+            {
+                ColorPalette palette = bmp.Palette;
+                palette.Entries[21] = Color.Red;
+                bmp.Palette = palette;
+                Assert.Equal(Color.Red.ToArgb(), bmp.ToColorArray()[0, 0].ToArgb());
+            }
+        }
+
+        [Fact]
         public void ToColorArray_1bpp_ThrowsFormatException()
         {
             using (var bmp = new Bitmap(3, 2, PixelFormat.Format1bppIndexed))
