@@ -17,15 +17,15 @@ namespace CalmeFen
 
             try
             {
-                int width = (int)(cls.GetLength(0));
-                int height = (int)(cls.GetLength(1));
+                int width = cls.GetLength(0);
+                int height = cls.GetLength(1);
 
                 // An indexed format gets a bitmap of its own with a palette whose entry i is grey i,
                 // so the written grey levels need no conversion. Any other format is created as
                 // 32bpp ARGB, and locking it in that format lets GDI+ convert the written buffer
                 // back when it is unlocked.
                 bool indexed = (format & PixelFormat.Indexed) != 0;
-                bitmap = new Bitmap((int)width, (int)height, indexed ? format : PixelFormat.Format32bppArgb);
+                bitmap = new Bitmap(width, height, indexed ? format : PixelFormat.Format32bppArgb);
 
                 if (indexed)
                 {
@@ -35,7 +35,7 @@ namespace CalmeFen
                     bitmap.Palette = palette;
                 }
 
-                bitmapData = bitmap.LockBits(new Rectangle(0, 0, (int)width, (int)height), ImageLockMode.WriteOnly, format);
+                bitmapData = bitmap.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.WriteOnly, format);
 
                 byte* ptrTarget = (byte*)(void*)bitmapData.Scan0;
 
@@ -44,7 +44,7 @@ namespace CalmeFen
 
                 // Each row is padded to the stride. For example, 3 pixels at 24 bits take 9 bytes,
                 // the stride is 12, so the filler is 3.
-                int filler = bitmapData.Stride - ((int)width * Bpp);
+                int filler = bitmapData.Stride - (width * Bpp);
 
                 for (int y = 0; y < height; y++)
                 {
@@ -121,7 +121,7 @@ namespace CalmeFen
 
                 int Bpp = (int)Image.GetPixelFormatSize(bmp.PixelFormat) / 8; // Bytes per pixel
 
-                int filler = bitmapData.Stride - ((int)width * Bpp);
+                int filler = bitmapData.Stride - (width * Bpp);
 
                 // An 8-bit bitmap holds indexes into its palette.
                 Color[] palette = bmp.Palette.Entries;
