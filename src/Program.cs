@@ -177,9 +177,8 @@ namespace CalmeFen
             var gr = Graphics.FromImage(wimg);
             gr.DrawImage(src, new Rectangle(0, 0, size.Width, size.Height));
             gr.Dispose();
-            src = wimg;
 
-            return src;
+            return wimg;
         }
     }
 }
